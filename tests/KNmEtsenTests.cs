@@ -99,7 +99,7 @@ namespace KNmEtsenBD.Tests
         }
 
         [Fact]
-        public void DisposeClosesTheChannelAndNeedsNoServer()
+        public void DisposeClosesTheChannelAndSkipsAMissingOne()
         {
             KNmEtsen client = Connect();
             client.Dispose();
