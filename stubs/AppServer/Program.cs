@@ -63,16 +63,17 @@ namespace AppServer
             string action = request.Headers.Action;
             MethodInfo method = typeof(IKNmEtsenWCF).GetMethod(action.Substring(action.LastIndexOf('/') + 1));
             ParameterInfo[] parameters = method.GetParameters();
+            ParameterInfo[] inputs = parameters.Where(p => !p.IsOut).ToArray();
             object[] args = new object[parameters.Length];
             using (XmlDictionaryReader reader = request.GetReaderAtBodyContents())
             {
                 reader.ReadStartElement(method.Name, Ns);
-                foreach (ParameterInfo p in parameters.Where(p => !p.IsOut))
+                foreach (ParameterInfo p in inputs)
                 {
                     args[p.Position] = Serializer(p.ParameterType, p.Name).ReadObject(reader);
                 }
             }
-            Console.WriteLine(method.Name + "(" + string.Join(", ", parameters.Where(p => !p.IsOut).Select(p => p.Name + "=" + Show(args[p.Position]))) + ")");
+            Console.WriteLine(method.Name + "(" + string.Join(", ", inputs.Select(p => p.Name + "=" + Show(args[p.Position]))) + ")");
 
             if (user == null && method.Name != "ProgramLogin")
             {
