@@ -167,19 +167,9 @@ namespace KNmEtsenBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object oRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-
-                if (oRetorno == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-
-                    return oRetorno;
-                }
+                // The server may have applied the delta and only its reply come too late, so the
+                // delta is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -645,7 +635,7 @@ namespace KNmEtsenBD
         }
         /// <summary>
         /// Together with the data-provider calls, this is one of the few methods that reconnects on
-        /// both communication errors and timeouts.
+        /// communication errors. A timeout is not retried.
         /// </summary>
         public int EjecutarSQL(System.Object pDataIN, out System.Object pDataOUT, out System.String pStError)
         {
@@ -684,13 +674,9 @@ namespace KNmEtsenBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                _pDataIN = (object[])pDataIN;
-                iRetorno = com.EjecutarSQL(_pDataIN, out _pDataOUT, out pStError);
-                pDataOUT = _pDataOUT;
-
-
-                return iRetorno;
+                // The server may have run the statement and only its reply come too late, so the
+                // statement is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -57,6 +57,23 @@ namespace KNmEtsenBD.Tests
             Start();
         }
 
+        /// <summary>
+        /// Runs call while the server process is stopped, so that its requests are answered only
+        /// after the client's timeout, as on a slow server.
+        /// </summary>
+        public void WhilePaused(Action call)
+        {
+            Process.Start("kill", "-STOP " + process.Id).WaitForExit();
+            try
+            {
+                call();
+            }
+            finally
+            {
+                Process.Start("kill", "-CONT " + process.Id).WaitForExit();
+            }
+        }
+
         /// <summary>Waits up to five seconds for the server to print a line that holds text.</summary>
         public bool Logged(string text)
         {

@@ -52,6 +52,10 @@ namespace KNmEtsenBD.Tests
             Assert.Equal(new object[] { new object[] { 1, "Ana" } }, records);
             Assert.Equal(1, recsOut);
             Assert.Equal("", parameters);
+
+            // The server applies a delta that is still waiting there after the client's timeout,
+            // so it is not sent again.
+            server.WhilePaused(() => Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Late", new object[] { 2, "Eva" }, 0, out _, ref ownerData)).Message));
         }
 
         [Fact]
@@ -96,6 +100,10 @@ namespace KNmEtsenBD.Tests
             Assert.Equal(new object[] { "ana", "SELECT 1" }, dataOut);
             Assert.Equal(1, client.EjecutarSQL(new object[] { "" }, out _, out string error));
             Assert.Contains("statement is empty", error);
+
+            // The server runs a statement that is still waiting there after the client's timeout,
+            // so it is not sent again.
+            server.WhilePaused(() => Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "UPDATE nomina SET pagada = 1" }, out _, out _)).Message));
         }
 
         [Fact]
