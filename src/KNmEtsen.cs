@@ -80,7 +80,8 @@ namespace KNmEtsenBD
          
         /// <summary>
         /// The values are kept so that InicializaServer can rebuild the channel later. Each call
-        /// replaces com with a new channel and does not close the old one.
+        /// replaces com with a new channel and closes the old one, or aborts it where Close fails,
+        /// as it does on a faulted or dropped channel.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -88,6 +89,17 @@ namespace KNmEtsenBD
             g_valueB = valueB;
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmEtsenWCF> builder = new KactusDiscovery.ServiceWrapper<KNmEtsenBD.ServiceReference.IKNmEtsenWCF>(valueA, valueB);
+            if (com != null)
+            {
+                try
+                {
+                    ((System.ServiceModel.IClientChannel)com).Close();
+                }
+                catch (Exception)
+                {
+                    ((System.ServiceModel.IClientChannel)com).Abort();
+                }
+            }
             com = builder.Channel;
 
 
