@@ -21,7 +21,7 @@ namespace KNmEtsenBD
     {
 
         //NmEtsen
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out System.String p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -58,8 +58,8 @@ namespace KNmEtsenBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Rebuilds the channel from the stored Set_Appserver values and replays the last
         /// ProgramLogin input, because SessionMode.Required gives the new channel a fresh session
@@ -67,7 +67,7 @@ namespace KNmEtsenBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A result of 1 is taken as a failed login. ProgramLogin returns 0 on communication or
             // timeout errors, so those cases do not throw here and the caller's retry meets the
             // next error itself.
@@ -83,12 +83,12 @@ namespace KNmEtsenBD
         /// replaces com with a new channel and closes the old one, or aborts it where Close fails,
         /// as it does on a faulted or dropped channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmEtsenWCF> builder = new KactusDiscovery.ServiceWrapper<KNmEtsenBD.ServiceReference.IKNmEtsenWCF>(valueA, valueB);
+            ServiceWrapper<ServiceReference.IKNmEtsenWCF> builder = new ServiceWrapper<ServiceReference.IKNmEtsenWCF>(host, port);
             if (com != null)
             {
                 try
