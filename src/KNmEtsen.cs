@@ -11,7 +11,7 @@ namespace KNmEtsenBD
 
 
 
-    #region 1 Necesario para el appserver
+    #region Necesario para el appserver
     /// <summary>
     /// Interfaz para los métodos a exponer por la DLL como un automation
     /// </summary>
