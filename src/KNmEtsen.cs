@@ -257,23 +257,23 @@ namespace KNmEtsenBD
         }
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] sRetorno;
+            object[] _Data;
 
             // A non-DBNull Data must already be an object[]. The cast runs outside the try, so a
             // wrong type surfaces as an InvalidCastException rather than a COMException.
             if (!(Data is System.DBNull))
             {
-                sRetorno = (object[])Data;
+                _Data = (object[])Data;
             }
             else
             {
-                sRetorno = new object[1];
-                sRetorno[0] = "";
+                _Data = new object[1];
+                _Data[0] = "";
             }
 
             try
             {
-                return com.AS_DataRequest(ProviderName, sRetorno);
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (FaultException ex)
             {
@@ -282,7 +282,7 @@ namespace KNmEtsenBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, sRetorno);
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (TimeoutException ex)
             {
