@@ -437,13 +437,13 @@ namespace KNmEtsenBD
             {
                 // Communication and timeout errors are reported through the out values with return
                 // 0, not thrown. InicializaServer relies on this.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
             catch (TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -591,11 +591,9 @@ namespace KNmEtsenBD
         {
             try
             {
-                object[] _pDataIN = ((System.Object[])(pDataIN));
+                object[] _pDataIN = (object[])pDataIN;
 
-                int iRetorno = com.GenerarRMT(_pDataIN);
-
-                return iRetorno;
+                return com.GenerarRMT(_pDataIN);
             }
             catch (FaultException ex)
             {
